@@ -274,7 +274,7 @@ namespace GameUpdater
 		{
 			try
 			{
-				string baseDir = Path.GetFullPath(localDirectory).TrimEnd('\\') + "\\";
+				string baseDir = Path.GetFullPath(Path.GetFullPath(localDirectory).TrimEnd('\\') + "\\");
 				string target = Path.GetFullPath(filePath);
 				return target.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
 			}

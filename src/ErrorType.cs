@@ -1,0 +1,18 @@
+namespace GameUpdater
+{
+    internal enum ErrorType
+    {
+        RTPOfferDownload,
+        MissingExe,
+        MissingIni,
+        MissingReqFiles,
+        System,
+        General,
+        Network,
+        ServerNotResponding,
+        GameIsRunning,
+        XmlError,
+        CleanInstallWrongDir,
+        DeletingTooManyFiles
+    }
+}

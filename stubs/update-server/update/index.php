@@ -1,0 +1,1 @@
+<?php // not for the game folder
