@@ -111,7 +111,7 @@ namespace GameUpdater
             {
                 this.ftpUserID = "<FTP_DEV_USER>";
                 this.ftpPassword = "<FTP_DEV_PASSWORD>";
-                this.mainUrl = this.mainUrl.Replace("update", "dev_update");
+                this.mainUrl = this.mainUrl.Replace("/web/update", "/web/dev_update");
                 this.updateObj.setServerXMLLocation("http:/" + this.mainUrl.Replace("/web/", "/"));
             }
 
@@ -333,7 +333,11 @@ namespace GameUpdater
             {
             }
 
-            Application.Exit();
+            // Mono raises FormClosing again from inside Application.Exit, so the call is made once.
+            if (e.CloseReason != CloseReason.ApplicationExitCall)
+            {
+                Application.Exit();
+            }
         }
 
         /// <summary>

@@ -33,7 +33,8 @@ try:
     web = http.server.ThreadingHTTPServer(
         ("127.0.0.1", 80), functools.partial(http.server.SimpleHTTPRequestHandler, directory=ROOT))
 except OSError as error:
-    sys.exit(f"update server: {error}; is it already running?")
+    print(f"update server: {error}; taken as already running")
+    sys.exit(0)
 
 if os.fork():
     print("update server: FTP on port 21, HTTP on port 80")
