@@ -97,6 +97,9 @@ namespace GameUpdater.Tests
             this.answerer.Dispose();
             if (this.Frame != null)
             {
+                // A check still running would find the window gone and end the application.
+                Thread check = Field<Thread>(this.Frame, "checkUpdateThread");
+                WaitFor(() => check == null || !check.IsAlive);
                 Field<Form>(this.Frame, "settingsWindow")?.Dispose();
                 this.Frame.Dispose();
             }
