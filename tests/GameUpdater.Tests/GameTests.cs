@@ -14,12 +14,8 @@ namespace GameUpdater.Tests
         {
             using (Launcher game = new Launcher())
             {
-                game.Write("GameVersion.xml", Launcher.Version("1.1"));
-                game.Write("Game.ini", Launcher.Ini);
-                game.AddGameExe();
+                game.StartInstalled();
                 Process running = Process.Start(Path.Combine(game.Folder, "Game.exe"));
-                game.Start();
-                game.WaitForCheck();
 
                 game.Frame.buttonStartGame.PerformClick();
 
@@ -35,11 +31,7 @@ namespace GameUpdater.Tests
         {
             using (Launcher game = new Launcher { Answer = DialogResult.No })
             {
-                game.Write("GameVersion.xml", Launcher.Version("1.1"));
-                game.Write("Game.ini", Launcher.Ini.Replace("\r\n", "\n"));
-                game.AddGameExe();
-                game.Start();
-                game.WaitForCheck();
+                game.StartInstalled(Launcher.Ini.Replace("\r\n", "\n"));
 
                 game.Frame.buttonStartGame.PerformClick();
 
@@ -70,11 +62,7 @@ namespace GameUpdater.Tests
         {
             using (Launcher game = new Launcher())
             {
-                game.Write("GameVersion.xml", Launcher.Version("1.1", "Nová mapa", "Opravy"));
-                game.Write("Game.ini", Launcher.Ini);
-                game.AddGameExe();
-                game.Start();
-                game.WaitForCheck();
+                game.StartInstalled();
                 string changeLog = Path.Combine(Path.GetTempPath(), "Bloody Rain", "ChangeLog_1.1.txt");
                 File.Delete(changeLog);
 

@@ -86,6 +86,19 @@ namespace GameUpdater.Tests
             return this.Frame;
         }
 
+        /// <summary>
+        /// An installed game at version 1.1 (the server's) with two patch-notes lines, the ini and
+        /// the player, then the launcher started and its update check ended.
+        /// </summary>
+        public void StartInstalled(string ini = Ini, params string[] args)
+        {
+            this.Write("GameVersion.xml", Version("1.1", "Nová mapa", "Opravy"));
+            this.Write("Game.ini", ini);
+            this.AddGameExe();
+            this.Start(args);
+            this.WaitForCheck();
+        }
+
         /// <summary>The update check has ended once the update button is enabled again.</summary>
         public void WaitForCheck()
         {

@@ -18,11 +18,7 @@ namespace GameUpdater.Tests
         {
             using (Launcher game = new Launcher())
             {
-                game.Write("GameVersion.xml", Launcher.Version("1.1"));
-                game.Write("Game.ini", "[Game]\r\nRTP=\r\nFullscreen=1\r\nWindowedRatio=0\r\n");
-                game.AddGameExe();
-                game.Start();
-                game.WaitForCheck();
+                game.StartInstalled("[Game]\r\nRTP=\r\nFullscreen=1\r\nWindowedRatio=0\r\n");
                 Settings settings = Launcher.Field<Settings>(game.Frame, "settingsWindow");
                 MethodInfo gearClick = typeof(MainFrame).GetMethod("settingsGear_Click", BindingFlags.Instance | BindingFlags.NonPublic);
 
@@ -52,11 +48,7 @@ namespace GameUpdater.Tests
         {
             using (Launcher game = new Launcher())
             {
-                game.Write("GameVersion.xml", Launcher.Version("1.1"));
-                game.Write("Game.ini", Launcher.Ini);
-                game.AddGameExe();
-                game.Start();
-                game.WaitForCheck();
+                game.StartInstalled();
 
                 Launcher.Field<Settings>(game.Frame, "settingsWindow").noUpdateCheckBox.Checked = true;
                 Assert.EndsWith("[Launcher]" + Environment.NewLine + "NoUpdate=1", ReadIni(game));

@@ -46,11 +46,7 @@ namespace GameUpdater.Tests
         {
             using (Launcher game = new Launcher())
             {
-                game.Write("GameVersion.xml", Launcher.Version("1.1"));
-                game.Write("Game.ini", Launcher.Ini);
-                game.AddGameExe();
-                game.Start();
-                game.WaitForCheck();
+                game.StartInstalled();
                 Settings settings = Launcher.Field<Settings>(game.Frame, "settingsWindow");
                 settings.Show();
 

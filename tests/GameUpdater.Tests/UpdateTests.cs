@@ -89,10 +89,7 @@ namespace GameUpdater.Tests
         {
             using (Launcher game = new Launcher())
             {
-                game.Write("GameVersion.xml", Launcher.Version("1.1"));
-                game.Write("Game.ini", Launcher.Ini);
-                game.AddGameExe();
-                game.Start("-dev");
+                game.StartInstalled(Launcher.Ini, "-dev");
                 Launcher.WaitFor(() => game.Dialogs.Count == 1 && game.CheckLabel == "Hra je aktuální");
 
                 Assert.Equal("Verze: 1.2", Launcher.Field<Label>(game.Frame, "versionLabel").Text);
