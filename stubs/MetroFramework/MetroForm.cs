@@ -79,7 +79,10 @@ namespace MetroFramework.Forms
             {
                 Rectangle header = new Rectangle(this.Padding.Left, 5, this.ClientSize.Width - this.Padding.Horizontal, this.Padding.Top + 20);
                 TextFormatFlags align = this.TextAlign == MetroFormTextAlign.Center ? TextFormatFlags.HorizontalCenter : TextFormatFlags.Left;
-                TextRenderer.DrawText(e.Graphics, this.Text, new Font(this.Font.FontFamily, 18F), header, this.ForeColor, align | TextFormatFlags.VerticalCenter);
+                using (Font headerFont = new Font(this.Font.FontFamily, 18F))
+                {
+                    TextRenderer.DrawText(e.Graphics, this.Text, headerFont, header, this.ForeColor, align | TextFormatFlags.VerticalCenter);
+                }
             }
         }
     }

@@ -79,11 +79,10 @@ namespace GameUpdater.Tests
             File.Copy(Path.Combine(ServerFolder, "update", "Game.exe"), Path.Combine(this.Folder, "Game.exe"));
         }
 
-        public MainFrame Start(params string[] args)
+        public void Start(params string[] args)
         {
             this.Frame = new MainFrame(args);
             this.Frame.Show();
-            return this.Frame;
         }
 
         /// <summary>
