@@ -130,9 +130,9 @@ namespace GameUpdater
 					continue;
 				}
 				Invoke((MethodInvoker)(() => currentFileLabel.Text = urlDownload.Replace("http:/" + mainUrl.Replace("/web/", "/"), "")));
-				if (!Directory.Exists(text.Replace(arg, "")))
+				if (!Directory.Exists(text.Substring(0, text.Length - arg.Length)))
 				{
-					Directory.CreateDirectory(text.Replace(arg, ""));
+					Directory.CreateDirectory(text.Substring(0, text.Length - arg.Length));
 				}
 				long length = -1L;
 				try
@@ -148,8 +148,10 @@ namespace GameUpdater
 					{
 						ErrorMessages.showError(ErrorType.ServerNotResponding, owner);
 					}
-					DownloadForm_FormClosing(null, null);
-					Close();
+					Invoke((MethodInvoker)delegate
+					{
+						Close();
+					});
 					break;
 				}
 				filesChecked++;
@@ -191,7 +193,7 @@ namespace GameUpdater
 				Invoke((MethodInvoker)delegate
 				{
 					labelProgress.Text = string.Format("Staženo {0} z {1}", 0, convertBytes(totalBytesToDownload, 2, true));
-					progressBar.Maximum = (int)totalBytesToDownload;
+					progressBar.Maximum = (int)(totalBytesToDownload / 1024);
 					labelDownloading.Text = "Stahuji aktualizaci ...";
 					progressBar.Style = ProgressBarStyle.Blocks;
 				});
@@ -249,9 +251,9 @@ namespace GameUpdater
 				{
 					labelProgress.Text = string.Format("Staženo {0} z {1} rychlostí {2}/s", convertBytes(downloadedData + e.BytesReceived, 2, true), convertBytes(totalBytesToDownload, 2, true), convertBytes((long)((double)(downloadedData + e.BytesReceived) / sw.Elapsed.TotalSeconds), 2, true));
 					dataDownloadedPerFile = e.BytesReceived;
-					if (progressBar.Value < (int)(downloadedData + e.BytesReceived))
+					if (progressBar.Value < (int)((downloadedData + e.BytesReceived) / 1024))
 					{
-						progressBar.Value = (int)(downloadedData + e.BytesReceived);
+						progressBar.Value = (int)((downloadedData + e.BytesReceived) / 1024);
 					}
 				});
 			}
@@ -262,8 +264,18 @@ namespace GameUpdater
 
 		private void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
 		{
-			if (e.Cancelled || downloadCancelled || e.Error != null)
+			if (e.Cancelled || downloadCancelled)
 			{
+				return;
+			}
+			if (e.Error != null)
+			{
+				Console.WriteLine(e.Error);
+				ErrorMessages.showError(ErrorType.ServerNotResponding, owner);
+				Invoke((MethodInvoker)delegate
+				{
+					Close();
+				});
 				return;
 			}
 			downloadedData += dataDownloadedPerFile;
@@ -296,7 +308,7 @@ namespace GameUpdater
 				}
 				else
 				{
-					if (str.FullName.Contains("/.."))
+					if (str.FullName.Contains("/..") || blacklist.Any(new Func<string, bool>(str.FullName.Contains)))
 					{
 						continue;
 					}
@@ -311,6 +323,7 @@ namespace GameUpdater
 		{
 			downloadCancelled = true;
 			sw.Stop();
+			client.CancelAsync();
 			downloading.Abort();
 		}
 

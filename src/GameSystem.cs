@@ -336,7 +336,7 @@ namespace GameUpdater
             // always has a line to overwrite.
             if (!iniConfig.Contains("NoUpdate="))
             {
-                iniConfig += "[Launcher]" + Environment.NewLine + "NoUpdate=0";
+                iniConfig += (iniConfig.EndsWith("\n") ? string.Empty : Environment.NewLine) + "[Launcher]" + Environment.NewLine + "NoUpdate=0";
             }
 
             Regex regNoUpdData = new Regex(@"NoUpdate=\d+");

@@ -324,7 +324,7 @@ namespace GameUpdater
         {
             try
             {
-                if (this.checkUpdateThread != null || this.checkUpdateThread.ThreadState != System.Threading.ThreadState.Unstarted)
+                if (this.checkUpdateThread != null && this.checkUpdateThread.ThreadState != System.Threading.ThreadState.Unstarted)
                 {
                     this.checkUpdateThread.Abort();
                 }

@@ -1,5 +1,7 @@
 namespace GameUpdater.Tests
 {
+    using System.Collections.Generic;
+    using System.Diagnostics;
     using System.IO;
     using System.Windows.Forms;
     using Xunit;
@@ -57,6 +59,40 @@ namespace GameUpdater.Tests
                 Assert.False(File.Exists(Path.Combine(game.Folder, "index.php")));
                 Assert.True(game.Frame.buttonStartGame.Enabled);
                 Assert.Equal(new[] { "CHYBA! Game.exe nenalezen!", "Dostupná aktualizace" }, game.Dialogs);
+            }
+        }
+
+        [Fact]
+        public void FailedSizeQueryOrDownloadShowsTheErrorAndClosesTheDownload()
+        {
+            string link = Path.Combine(Launcher.ServerFolder, "update", "Shared.ogg");
+            using (Launcher game = new Launcher())
+            {
+                // The dev folder serves none of the update account's files over HTTP.
+                Download("/updates.example/web/dev_update");
+                Assert.False(File.Exists(Path.Combine(game.Folder, "GameVersion.xml")));
+
+                // A link out of the account's folder is listed, but its size can't be queried.
+                Process.Start("ln", "-s ../server.py \"" + link + "\"").WaitForExit();
+                try
+                {
+                    Download("/updates.example/web/update");
+                }
+                finally
+                {
+                    File.Delete(link);
+                }
+
+                Assert.Equal(new[] { "CHYBA! Vzdálený server neodpovídá", "CHYBA! Vzdálený server neodpovídá" }, game.Dialogs);
+            }
+        }
+
+        private static void Download(string url)
+        {
+            using (DownloadForm download = new DownloadForm("slonice.endora.cz", "<FTP_USER>", "<FTP_PASSWORD>", url, new List<string> { "GameVersion.xml", "Game.ini" }, null, null))
+            {
+                download.Show();
+                Launcher.WaitFor(() => !download.Visible);
             }
         }
 
