@@ -16,13 +16,13 @@ namespace GameUpdater
 {
 	public class DownloadForm : MetroForm
 	{
-		public DownloadForm(string ftpSrvrIP, string ftpUsrID, string ftpPswd, string url, List<string> bl, Icon programIco, Form owner)
+		public DownloadForm(string ftpSrvrIP, string ftpUsrID, string ftpPswd, string url, List<string> blacklist, Icon programIco, Form owner)
 		{
 			this.ftpServerIP = ftpSrvrIP;
 			this.ftpUserID = ftpUsrID;
 			this.ftpPassword = ftpPswd;
 			this.mainUrl = url;
-			this.blacklist = bl;
+			this.blacklist = blacklist;
 			this.owner = owner;
 			this.downloadCancelled = false;
 			this.InitializeComponent();
@@ -59,7 +59,7 @@ namespace GameUpdater
 
 		private void downloadURLs()
 		{
-			var s = new SessionOptions
+			var sessionOptions = new SessionOptions
 			{
 				Protocol = Protocol.Ftp,
 				HostName = ftpServerIP,
@@ -76,7 +76,7 @@ namespace GameUpdater
 			session.DisableVersionCheck = true;
 			try
 			{
-				session.Open(s);
+				session.Open(sessionOptions);
 			}
 			catch (Exception ex)
 			{
@@ -94,20 +94,20 @@ namespace GameUpdater
 			{
 				labelProgress.Text = "Shromažďuji soubory na serveru";
 			});
-			foreach (RemoteFileInfo str in directoryInfo.Files)
+			foreach (RemoteFileInfo remoteFile in directoryInfo.Files)
 			{
-				if (str.IsDirectory && !str.FullName.Contains("/..") && !str.FullName.StartsWith("/.") && !blacklist.Any(new Func<string, bool>(str.FullName.Contains)))
+				if (remoteFile.IsDirectory && !remoteFile.FullName.Contains("/..") && !remoteFile.FullName.StartsWith("/.") && !blacklist.Any(new Func<string, bool>(remoteFile.FullName.Contains)))
 				{
-					list.AddRange(getFilesInSubfolder(session, session.ListDirectory(str.FullName)));
+					list.AddRange(getFilesInSubfolder(session, session.ListDirectory(remoteFile.FullName)));
 				}
 				else
 				{
-					if (str.FullName.Contains("/..") || str.FullName.StartsWith("/.") || blacklist.Any(new Func<string, bool>(str.FullName.Contains)))
+					if (remoteFile.FullName.Contains("/..") || remoteFile.FullName.StartsWith("/.") || blacklist.Any(new Func<string, bool>(remoteFile.FullName.Contains)))
 					{
 						continue;
 					}
-					list.Add(str.FullName);
-					Invoke((MethodInvoker)(() => currentFileLabel.Text = str.FullName));
+					list.Add(remoteFile.FullName);
+					Invoke((MethodInvoker)(() => currentFileLabel.Text = remoteFile.FullName));
 				}
 			}
 			Invoke((MethodInvoker)delegate
@@ -118,32 +118,32 @@ namespace GameUpdater
 			var filesChecked = 0;
 			foreach (string path in list)
 			{
-				string[] array = path.Split('/');
-				var arg = array[array.Length - 1];
+				string[] pathParts = path.Split('/');
+				var fileName = pathParts[pathParts.Length - 1];
 				string urlDownload = HttpUtility.UrlPathEncode("http:/" + mainUrl + path);
 				urlDownload = urlDownload.Replace("/web/", "/");
 				Console.WriteLine("Download URL: " + urlDownload);
-				string text = localDirectory + path.Replace(mainUrl, "").Replace('/', '\\');
-				Console.WriteLine("Local path: " + text);
-				if (!isInsideLocalDirectory(text))
+				string localPath = localDirectory + path.Replace(mainUrl, "").Replace('/', '\\');
+				Console.WriteLine("Local path: " + localPath);
+				if (!isInsideLocalDirectory(localPath))
 				{
 					continue;
 				}
 				Invoke((MethodInvoker)(() => currentFileLabel.Text = urlDownload.Replace("http:/" + mainUrl.Replace("/web/", "/"), "")));
-				if (!Directory.Exists(text.Substring(0, text.Length - arg.Length)))
+				if (!Directory.Exists(localPath.Substring(0, localPath.Length - fileName.Length)))
 				{
-					Directory.CreateDirectory(text.Substring(0, text.Length - arg.Length));
+					Directory.CreateDirectory(localPath.Substring(0, localPath.Length - fileName.Length));
 				}
-				long length = -1L;
+				long remoteLength = -1L;
 				try
 				{
 					RemoteFileInfo fileInfo = session.GetFileInfo(path);
-					length = fileInfo.Length;
-					Console.WriteLine("File size: {0} bytes", length);
+					remoteLength = fileInfo.Length;
+					Console.WriteLine("File size: {0} bytes", remoteLength);
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					Console.WriteLine(ex2);
+					Console.WriteLine(ex);
 					if (!downloadCancelled)
 					{
 						ErrorMessages.showError(ErrorType.ServerNotResponding, owner);
@@ -159,32 +159,32 @@ namespace GameUpdater
 				{
 					labelProgress.Text = string.Format("Připravuji soubory ke stažení, verifikace lokálních souborů    {0:P0}", (double)filesChecked / (double)list.Count);
 				});
-				if (File.Exists(text))
+				if (File.Exists(localPath))
 				{
-					long length2 = new FileInfo(text).Length;
-					if (length == length2 && length != -1L)
+					long localLength = new FileInfo(localPath).Length;
+					if (remoteLength == localLength && remoteLength != -1L)
 					{
 						continue;
 					}
 				}
 				if (totalBytesToDownload != -1L)
 				{
-					totalBytesToDownload += length;
+					totalBytesToDownload += remoteLength;
 				}
 				downloadUrls.Enqueue(urlDownload);
-				downloadNames.Enqueue(text);
+				downloadNames.Enqueue(localPath);
 			}
 			session.Close();
-			string urlDownload2 = HttpUtility.UrlPathEncode("http:/" + mainUrl + "/GameVersion.xml");
-			urlDownload2 = urlDownload2.Replace("/web/", "/");
-			downloadUrls.Enqueue(urlDownload2);
+			string versionXmlUrl = HttpUtility.UrlPathEncode("http:/" + mainUrl + "/GameVersion.xml");
+			versionXmlUrl = versionXmlUrl.Replace("/web/", "/");
+			downloadUrls.Enqueue(versionXmlUrl);
 			downloadNames.Enqueue(localDirectory + "\\GameVersion.xml");
 			totalBytesToDownload += 10L;
 			if (!File.Exists(localDirectory + "\\" + MainFrame.gameName + ".ini"))
 			{
-				string urlDownload3 = HttpUtility.UrlPathEncode("http:/" + mainUrl + "/" + MainFrame.gameName + ".ini");
-				urlDownload3 = urlDownload3.Replace("/web/", "/");
-				downloadUrls.Enqueue(urlDownload3);
+				string iniUrl = HttpUtility.UrlPathEncode("http:/" + mainUrl + "/" + MainFrame.gameName + ".ini");
+				iniUrl = iniUrl.Replace("/web/", "/");
+				downloadUrls.Enqueue(iniUrl);
 				downloadNames.Enqueue(localDirectory + "\\" + MainFrame.gameName + ".ini");
 				totalBytesToDownload += 1L;
 			}
@@ -201,9 +201,9 @@ namespace GameUpdater
 				sw.Start();
 				downloadFiles();
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				Console.WriteLine(ex3);
+				Console.WriteLine(ex);
 			}
 		}
 
@@ -218,9 +218,9 @@ namespace GameUpdater
 				client = new WebClient();
 				client.DownloadProgressChanged += client_DownloadProgressChanged;
 				client.DownloadFileCompleted += client_DownloadFileCompleted;
-				var s = downloadUrls.Dequeue();
+				var url = downloadUrls.Dequeue();
 				string filename = downloadNames.Dequeue();
-				client.DownloadFileAsync(new Uri(s), filename);
+				client.DownloadFileAsync(new Uri(url), filename);
 				Invoke((MethodInvoker)delegate
 				{
 					currentFileLabel.Text = filename.Replace(Directory.GetCurrentDirectory(), "");
@@ -297,23 +297,23 @@ namespace GameUpdater
 			}
 		}
 
-		private List<string> getFilesInSubfolder(Session session, RemoteDirectoryInfo path)
+		private List<string> getFilesInSubfolder(Session session, RemoteDirectoryInfo directory)
 		{
 			var list = new List<string>();
-			foreach (RemoteFileInfo str in path.Files)
+			foreach (RemoteFileInfo remoteFile in directory.Files)
 			{
-				if (str.IsDirectory && !str.FullName.Contains("/.."))
+				if (remoteFile.IsDirectory && !remoteFile.FullName.Contains("/.."))
 				{
-					list.AddRange(getFilesInSubfolder(session, session.ListDirectory(str.FullName)));
+					list.AddRange(getFilesInSubfolder(session, session.ListDirectory(remoteFile.FullName)));
 				}
 				else
 				{
-					if (str.FullName.Contains("/..") || blacklist.Any(new Func<string, bool>(str.FullName.Contains)))
+					if (remoteFile.FullName.Contains("/..") || blacklist.Any(new Func<string, bool>(remoteFile.FullName.Contains)))
 					{
 						continue;
 					}
-					list.Add(str.FullName);
-					Invoke((MethodInvoker)(() => currentFileLabel.Text = str.FullName));
+					list.Add(remoteFile.FullName);
+					Invoke((MethodInvoker)(() => currentFileLabel.Text = remoteFile.FullName));
 				}
 			}
 			return list;
@@ -338,7 +338,7 @@ namespace GameUpdater
 		private string convertBytes(long bytesToConvert, int decimalPlaces, bool showType)
 		{
 			double n = (double)bytesToConvert;
-			string s = string.Empty;
+			string format = string.Empty;
 			string unit = " B";
 			if (n > 1024.0 && n < 1048576.0)
 			{
@@ -357,13 +357,13 @@ namespace GameUpdater
 			}
 			if (decimalPlaces > 0)
 			{
-				s = "F" + decimalPlaces;
+				format = "F" + decimalPlaces;
 			}
 			if (showType)
 			{
-				return n.ToString(s) + unit;
+				return n.ToString(format) + unit;
 			}
-			return n.ToString(s);
+			return n.ToString(format);
 		}
 
 		protected override void Dispose(bool disposing)
