@@ -96,13 +96,13 @@ namespace GameUpdater
 			});
 			foreach (RemoteFileInfo remoteFile in directoryInfo.Files)
 			{
-				if (remoteFile.IsDirectory && !remoteFile.FullName.Contains("/..") && !remoteFile.FullName.StartsWith("/.") && !blacklist.Any(new Func<string, bool>(remoteFile.FullName.Contains)))
+				if (remoteFile.IsDirectory && !remoteFile.FullName.Contains("/..") && !remoteFile.FullName.StartsWith("/.") && !blacklist.Any(remoteFile.FullName.Contains))
 				{
 					list.AddRange(getFilesInSubfolder(session, session.ListDirectory(remoteFile.FullName)));
 				}
 				else
 				{
-					if (remoteFile.FullName.Contains("/..") || remoteFile.FullName.StartsWith("/.") || blacklist.Any(new Func<string, bool>(remoteFile.FullName.Contains)))
+					if (remoteFile.FullName.Contains("/..") || remoteFile.FullName.StartsWith("/.") || blacklist.Any(remoteFile.FullName.Contains))
 					{
 						continue;
 					}
@@ -137,8 +137,7 @@ namespace GameUpdater
 				long remoteLength = -1L;
 				try
 				{
-					RemoteFileInfo fileInfo = session.GetFileInfo(path);
-					remoteLength = fileInfo.Length;
+					remoteLength = session.GetFileInfo(path).Length;
 					Console.WriteLine("File size: {0} bytes", remoteLength);
 				}
 				catch (Exception ex)
@@ -157,7 +156,7 @@ namespace GameUpdater
 				filesChecked++;
 				Invoke((MethodInvoker)delegate
 				{
-					labelProgress.Text = string.Format("Připravuji soubory ke stažení, verifikace lokálních souborů    {0:P0}", (double)filesChecked / (double)list.Count);
+					labelProgress.Text = string.Format("Připravuji soubory ke stažení, verifikace lokálních souborů    {0:P0}", (double)filesChecked / list.Count);
 				});
 				if (File.Exists(localPath))
 				{
@@ -213,7 +212,7 @@ namespace GameUpdater
 			{
 				return;
 			}
-			if (downloadUrls.Any<string>())
+			if (downloadUrls.Any())
 			{
 				client = new WebClient();
 				client.DownloadProgressChanged += client_DownloadProgressChanged;
@@ -249,7 +248,7 @@ namespace GameUpdater
 			{
 				Invoke((MethodInvoker)delegate
 				{
-					labelProgress.Text = string.Format("Staženo {0} z {1} rychlostí {2}/s", convertBytes(downloadedData + e.BytesReceived, 2, true), convertBytes(totalBytesToDownload, 2, true), convertBytes((long)((double)(downloadedData + e.BytesReceived) / sw.Elapsed.TotalSeconds), 2, true));
+					labelProgress.Text = string.Format("Staženo {0} z {1} rychlostí {2}/s", convertBytes(downloadedData + e.BytesReceived, 2, true), convertBytes(totalBytesToDownload, 2, true), convertBytes((long)((downloadedData + e.BytesReceived) / sw.Elapsed.TotalSeconds), 2, true));
 					dataDownloadedPerFile = e.BytesReceived;
 					if (progressBar.Value < (int)((downloadedData + e.BytesReceived) / 1024))
 					{
@@ -308,7 +307,7 @@ namespace GameUpdater
 				}
 				else
 				{
-					if (remoteFile.FullName.Contains("/..") || blacklist.Any(new Func<string, bool>(remoteFile.FullName.Contains)))
+					if (remoteFile.FullName.Contains("/..") || blacklist.Any(remoteFile.FullName.Contains))
 					{
 						continue;
 					}
@@ -337,7 +336,7 @@ namespace GameUpdater
 
 		private string convertBytes(long bytesToConvert, int decimalPlaces, bool showType)
 		{
-			double n = (double)bytesToConvert;
+			double n = bytesToConvert;
 			string format = string.Empty;
 			string unit = " B";
 			if (n > 1024.0 && n < 1048576.0)

@@ -201,8 +201,7 @@ namespace GameUpdater
 
                 if (naswer == DialogResult.Yes)
                 {
-                    string s = this.main.getRTPUrl();
-                    Process.Start(s);
+                    Process.Start(this.main.getRTPUrl());
                 }
                 else
                 {

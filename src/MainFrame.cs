@@ -347,8 +347,7 @@ namespace GameUpdater
         private void showChangeLogButton_Click(object sender, EventArgs e)
         {
             StreamWriter sw = new StreamWriter(File.Create(this.localLogPath));
-            string[] lines = this.updateObj.getLocalUpdateDescription();
-            foreach (string s in lines)
+            foreach (string s in this.updateObj.getLocalUpdateDescription())
             {
                 sw.WriteLine(s);
             }
