@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using MetroFramework;
-using GameUpdater;
 
 namespace GameUpdater
 {
@@ -14,7 +13,7 @@ namespace GameUpdater
 		public static DialogResult showError(string msg, ErrorType errType, Form owner = null)
 		{
 			string text = msg;
-			string text2 = "Nastala chyba";
+			string caption = "Nastala chyba";
 			MessageBoxIcon icon = MessageBoxIcon.Exclamation;
 			MessageBoxButtons buttons = MessageBoxButtons.OK;
 
@@ -25,22 +24,22 @@ namespace GameUpdater
 					buttons = MessageBoxButtons.YesNo;
 					break;
 				case ErrorType.MissingExe:
-					text2 = "CHYBA! " + MainFrame.gameName + ".exe nenalezen!";
+					caption = "CHYBA! " + MainFrame.gameName + ".exe nenalezen!";
 					text = "Přesuňte Launcher do root složky Bloody Rain nebo stiskněte tlačítko aktualizace a hra se Vám stáhne do aktuálního adresáře.";
 					icon = MessageBoxIcon.Hand;
 					break;
 				case ErrorType.MissingIni:
-					text2 = "CHYBA! " + MainFrame.gameName + ".ini nenalezen!";
+					caption = "CHYBA! " + MainFrame.gameName + ".ini nenalezen!";
 					text = "Bez konfiguračního souboru se nemůže hra spustit! Stiskněte tlačítko aktualizace a launcher Vám stáhne potřebné soubory.";
 					icon = MessageBoxIcon.Hand;
 					break;
 				case ErrorType.MissingReqFiles:
-					text2 = "CHYBA! Některé klíčové soubory nebyly nenalezeny!";
+					caption = "CHYBA! Některé klíčové soubory nebyly nenalezeny!";
 					text = "Některé důležité soubory ke spuštění hry nebyly nalezeny. Stáhněte si prosím novou aktualizaci.";
 					icon = MessageBoxIcon.Hand;
 					break;
 				case ErrorType.System:
-					text2 = "Kritická systémová chyba";
+					caption = "Kritická systémová chyba";
 					text = "Nastala kritická systémová chyba! \n" + msg;
 					icon = MessageBoxIcon.Hand;
 					break;
@@ -48,45 +47,45 @@ namespace GameUpdater
 					text = msg;
 					break;
 				case ErrorType.Network:
-					text2 = "Chyba spojení";
+					caption = "Chyba spojení";
 					text = "Nastala chyba během navazování spojení se serverem. Zkontrolujte své internetové připojení.";
 					break;
 				case ErrorType.ServerNotResponding:
-					text2 = "CHYBA! Vzdálený server neodpovídá";
+					caption = "CHYBA! Vzdálený server neodpovídá";
 					text = "Vyskytla se chyba. Ke vzdálenému serveru se nelze připojit. Opakujte akci později.";
 					icon = MessageBoxIcon.Hand;
 					break;
 				case ErrorType.GameIsRunning:
-					text2 = "Varování! Snažíte se spustit druhou instanci hry!";
+					caption = "Varování! Snažíte se spustit druhou instanci hry!";
 					text = "Jedna instance hry je již spuštěna. Nelze mít spuštěny dvě instance simultánně.Aby jste mohli hru spustit, musí být předchozí instance ukončena.\nPřejete si ukončit běžící instaci hry a spustit novou?";
 					buttons = MessageBoxButtons.YesNo;
 					break;
 				case ErrorType.XmlError:
-					text2 = "Chyba serverového XML";
+					caption = "Chyba serverového XML";
 					text = "Serverový XML soubor obsahuje cizí znaky nebo nelze načíst korektně. Přesto stáhnout nejnovější verzi?";
 					icon = MessageBoxIcon.Hand;
 					buttons = MessageBoxButtons.YesNo;
 					break;
 				case ErrorType.CleanInstallWrongDir:
-					text2 = "Varování! Žádné části hry nebyly nalezeny";
+					caption = "Varování! Žádné části hry nebyly nalezeny";
 					text = "Launcher v jeho adresáři nenalezl žádné známky hry. Opravdu chcete provést argument -cleanInstall? \nLauncher smaže veškeré soubory v jeho aktuálním adresáři. Tuto akci nelze vrátit zpět!";
 					buttons = MessageBoxButtons.YesNo;
 					break;
 				case ErrorType.DeletingTooManyFiles:
-					text2 = "Varování! Adresář obsahuje větší množství dat";
+					caption = "Varování! Adresář obsahuje větší množství dat";
 					text = "Launcher v jeho adresáři nalezl větší množství dat. Je možné, že je launcher umístěn ve špatném adresářiOpravdu chcete provést argument -cleanInstall? \nLauncher smaže veškeré soubory v jeho aktuálním adresáři. Tuto akci nelze vrátit zpět!";
 					buttons = MessageBoxButtons.YesNo;
 					break;
 				default:
-					text2 = "Nastala chyba!";
+					caption = "Nastala chyba!";
 					text = "Nastala neznámá chyba!\n" + msg + "\nRestartujte prosím aplikaci.";
 					icon = MessageBoxIcon.Hand;
-					MetroMessageBox.Show(owner, text, text2, buttons, icon);
+					MetroMessageBox.Show(owner, text, caption, buttons, icon);
 					Application.Exit();
 					break;
 			}
 
-			return MetroMessageBox.Show(owner, text, text2, buttons, icon);
+			return MetroMessageBox.Show(owner, text, caption, buttons, icon);
 		}
 	}
 }

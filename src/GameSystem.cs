@@ -16,7 +16,7 @@ namespace GameUpdater
         private MainFrame main;
 
         private Settings settings;
-        private ToolTip tp;
+        private ToolTip toolTip;
 
         private bool RTPAvailable;
         private string gameExeName;
@@ -34,14 +34,14 @@ namespace GameUpdater
         /// </summary>
         private bool firstWarning = true;
 
-        public GameSystem(MainFrame main, Settings sett)
+        public GameSystem(MainFrame main, Settings settings)
         {
             this.main = main;
-            this.settings = sett;
+            this.settings = settings;
             this.GameAvailable = false;
             this.IniAvailable = false;
             this.NoUpdate = false;
-            this.tp = new ToolTip();
+            this.toolTip = new ToolTip();
             this.gameExeName = MainFrame.gameName + ".exe";
             this.gameIniName = MainFrame.gameName + ".ini";
         }
@@ -93,7 +93,7 @@ namespace GameUpdater
             }
             else
             {
-                this.tp.SetToolTip(this.main.buttonStartGame, "Spustí hru Bloody Rain");
+                this.toolTip.SetToolTip(this.main.buttonStartGame, "Spustí hru Bloody Rain");
                 this.GameAvailable = true;
                 this.main.buttonStartGame.Enabled = true;
             }
@@ -192,14 +192,14 @@ namespace GameUpdater
         {
             if (this.GameAvailable && this.IniAvailable && !this.checkRunningProcess())
             {
-                DialogResult naswer = DialogResult.None;
+                DialogResult answer = DialogResult.None;
                 this.checkRTP();
                 if (!this.RTPAvailable)
                 {
-                    naswer = ErrorMessages.showError(ErrorType.RTPOfferDownload, this.main.Owner);
+                    answer = ErrorMessages.showError(ErrorType.RTPOfferDownload, this.main.Owner);
                 }
 
-                if (naswer == DialogResult.Yes)
+                if (answer == DialogResult.Yes)
                 {
                     Process.Start(this.main.getRTPUrl());
                 }

@@ -137,8 +137,8 @@ namespace GameUpdater
                 // all, the user is asked because this may be the wrong folder.
                 DialogResult answer = DialogResult.Yes;
 
-                var fList2 = fList.FindAll(x => x.Contains(".rv") || x.Contains(MainFrame.gameName + ".ini") || x.Contains(MainFrame.gameName + ".exe"));
-                if (fList2.Count == 0)
+                var coreGameFiles = fList.FindAll(x => x.Contains(".rv") || x.Contains(MainFrame.gameName + ".ini") || x.Contains(MainFrame.gameName + ".exe"));
+                if (coreGameFiles.Count == 0)
                 {
                     answer = ErrorMessages.showError(ErrorType.CleanInstallWrongDir, this.Owner);
                 }
